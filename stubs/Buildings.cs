@@ -114,7 +114,7 @@ namespace StardewValley.Menus
 		/// <summary>The building's owner and the host may paint it.</summary>
 		public virtual bool HasPermissionsToPaint(Building building)
 		{
-			return building.owner.Value == Game1.player.UniqueMultiplayerID || Game1.player == Game1.MasterPlayer;
+			return building.owner.Value == Game1.player.UniqueMultiplayerID || StardewModdingAPI.Context.IsMainPlayer;
 		}
 	}
 
