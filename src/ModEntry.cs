@@ -157,7 +157,7 @@ public sealed class ModEntry : Mod
 		if (requestedStyle is not null)
 		{
 			// Load the season-aware path when the cached texture is created, not during this
-			// request. Calling getTexturePath/GetCurrentFarmSeason here would re-enter the
+			// request. Calling GetTexturePath/GetCurrentFarmSeason here would re-enter the
 			// asset being loaded.
 			e.LoadFrom(
 				() => this.Helper.ModContent.Load<Texture2D>(
